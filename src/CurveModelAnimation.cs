@@ -210,8 +210,8 @@ namespace XNA4ModelAnimation
             Quaternion qC = (q2 + q3).LengthSquared() < (q2 - q3).LengthSquared() ? -q3 : q3;
             Quaternion qD = (q3 + q4).LengthSquared() < (q3 - q4).LengthSquared() ? -q4 : q4;
 
-            Quaternion qABexp = Exponential(qB);
-            Quaternion qBCexp = Exponential(qC);
+            Quaternion qABexp = Quaternion.Inverse(qB);
+            Quaternion qBCexp = Quaternion.Inverse(qC);
 
             Quaternion[] result = new Quaternion[3];
             result[0] = qB * Exponential((Logarithm(qABexp * qC) + Logarithm(qABexp * qA)) * -.25f);

@@ -7,7 +7,10 @@ using static XNA4ModelAnimation.Tests.GameTests;
 
 namespace XNA4ModelAnimation.Tests
 {
-    /// <summary>The rules that the jobs rest on: segment lookup and looping, fresh presses, the FPS interval.</summary>
+    /// <summary>
+    /// The rules that the jobs rest on: segment lookup and looping, fresh presses, the FPS interval;
+    /// and the public quaternion helpers.
+    /// </summary>
     public class RulesTests
     {
         static TimeSpan Seconds(double seconds)
@@ -79,6 +82,29 @@ namespace XNA4ModelAnimation.Tests
                 counter.Update(new GameTime(TimeSpan.Zero, Seconds(0.3)));
             Assert.Equal(2, updated);
             Assert.Equal(3 / 1.1f, counter.FPS, 3);
+        }
+
+        static Quaternion TurnY(float degrees)
+        {
+            return Quaternion.CreateFromAxisAngle(Vector3.Up, MathHelper.ToRadians(degrees));
+        }
+
+        static void AssertSameRotation(Quaternion expected, Quaternion actual)
+        {
+            Assert.True(Math.Abs(Quaternion.Dot(expected, actual)) > 0.9999f, $"expected {expected}, got {actual}");
+        }
+
+        [Fact]
+        public void SquadSetupKeepsAConstantRotationAndGivesAnEvenTurnsInnerKeys()
+        {
+            var q = TurnY(90);
+            foreach (var point in CatmullRomCurveModelAnimation.SquadSetup(q, q, q, q))
+                AssertSameRotation(q, point);
+
+            var even = CatmullRomCurveModelAnimation.SquadSetup(TurnY(0), TurnY(30), TurnY(60), TurnY(90));
+            AssertSameRotation(TurnY(30), even[0]);
+            AssertSameRotation(TurnY(60), even[1]);
+            AssertSameRotation(TurnY(60), even[2]);
         }
     }
 }
