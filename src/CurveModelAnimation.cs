@@ -208,7 +208,7 @@ namespace XNA4ModelAnimation
             Quaternion qA = (q1 + q2).LengthSquared() < (q1 - q2).LengthSquared() ? -q1 : q1;
             Quaternion qB = q2;
             Quaternion qC = (q2 + q3).LengthSquared() < (q2 - q3).LengthSquared() ? -q3 : q3;
-            Quaternion qD = (q3 + q4).LengthSquared() < (q3 - q4).LengthSquared() ? -q4 : q4;
+            Quaternion qD = (qC + q4).LengthSquared() < (qC - q4).LengthSquared() ? -q4 : q4;
 
             Quaternion qABexp = Quaternion.Inverse(qB);
             Quaternion qBCexp = Quaternion.Inverse(qC);
@@ -227,7 +227,7 @@ namespace XNA4ModelAnimation
         {   
             Quaternion[] setups = SquadSetup(q1, q2, q3, q4);
 
-            Quaternion squadP = Quaternion.Slerp(q1, setups[2], fraction);
+            Quaternion squadP = Quaternion.Slerp(q2, setups[2], fraction);
             Quaternion squadQ = Quaternion.Slerp(setups[0], setups[1], fraction);
             return Quaternion.Slerp(squadP, squadQ, 2f * fraction * (1f - fraction));
         }

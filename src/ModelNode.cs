@@ -14,7 +14,7 @@ namespace XNA4ModelAnimation
         public Vector3 Position;
         public Vector3 Scale;
         public Quaternion Rotation;
-        public Matrix World;
+        public Matrix World = Matrix.Identity;
         public Matrix View;
         public Matrix Projection;
         private BoundingBox volume;
@@ -56,6 +56,8 @@ namespace XNA4ModelAnimation
             // Bounds start inverted so the first vertex read replaces both corners.
             var MIN = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
             var MAX = new Vector3(float.MinValue, float.MinValue, float.MinValue);
+            if (mesh == null)
+                return new BoundingBox(MIN, MAX);
             foreach (ModelMesh mesh in mesh.Meshes)
                 foreach (ModelMeshPart part in mesh.MeshParts)
                 {

@@ -36,6 +36,15 @@ namespace XNA4ModelAnimation.Tests
             game.GraphicsDevice.GetBackBufferData(pixels);
             Assert.Equal(Color.CornflowerBlue, pixels[0]);
             Assert.NotEqual(Color.CornflowerBlue, pixels[height / 2 * width + width / 2]);
+
+            // A node left with its default World draws the model where it stands; one built
+            // without a model draws nothing.
+            var plain = new ModelNode(game, "Model\\p1_wedge") { View = game.Node.View, Projection = game.Node.Projection };
+            game.GraphicsDevice.Clear(Color.CornflowerBlue);
+            plain.Draw(new GameTime());
+            new ModelNode(game, string.Empty).Draw(new GameTime());
+            game.GraphicsDevice.GetBackBufferData(pixels);
+            Assert.NotEqual(Color.CornflowerBlue, pixels[height / 2 * width + width / 2]);
         }
 
         [Fact]
