@@ -38,7 +38,7 @@ namespace XNA4ModelAnimation.Tests
             Assert.NotEqual(Color.CornflowerBlue, pixels[height / 2 * width + width / 2]);
 
             // A node left with its default World draws the model where it stands; one built
-            // without a model draws nothing.
+            // without a model can still be built and drawn.
             var plain = new ModelNode(game, "Model\\p1_wedge") { View = game.Node.View, Projection = game.Node.Projection };
             game.GraphicsDevice.Clear(Color.CornflowerBlue);
             plain.Draw(new GameTime());
