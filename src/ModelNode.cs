@@ -9,7 +9,7 @@ namespace XNA4ModelAnimation
     /// </summary>
     public class ModelNode : DrawableGameComponent
     {
-        private Model mesh;
+        private Model model;
         private string name;
         public Vector3 Position;
         public Vector3 Scale;
@@ -30,9 +30,9 @@ namespace XNA4ModelAnimation
             name = modelAssetName;
 
             // The model is loaded only when a content manager exists and the name is non-empty;
-            // otherwise mesh stays null and Draw does nothing.
-            if (game.Content != null && mesh == null && name != string.Empty)
-                mesh = game.Content.Load<Model>(name);
+            // otherwise model stays null and Draw does nothing.
+            if (game.Content != null && model == null && name != string.Empty)
+                model = game.Content.Load<Model>(name);
 
             Position = position;
             Scale = scale;
@@ -56,9 +56,9 @@ namespace XNA4ModelAnimation
             // Bounds start inverted so the first vertex read replaces both corners.
             var MIN = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
             var MAX = new Vector3(float.MinValue, float.MinValue, float.MinValue);
-            if (mesh == null)
+            if (model == null)
                 return new BoundingBox(MIN, MAX);
-            foreach (ModelMesh mesh in mesh.Meshes)
+            foreach (ModelMesh mesh in model.Meshes)
                 foreach (ModelMeshPart part in mesh.MeshParts)
                 {
                     // Each vertex is read as floats, and the first three floats are taken as its
@@ -81,9 +81,9 @@ namespace XNA4ModelAnimation
 
         public override void Draw(GameTime gameTime)
         {
-            if (mesh == null)
+            if (model == null)
                 return;
-            foreach (ModelMesh mesh in mesh.Meshes)
+            foreach (ModelMesh mesh in model.Meshes)
             {
                 // XNA multiplies row vectors, so scale is applied first and translation last.
                 var world = Matrix.CreateScale(Scale) *
