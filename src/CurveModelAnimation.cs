@@ -210,12 +210,12 @@ namespace XNA4ModelAnimation
             Quaternion qC = (q2 + q3).LengthSquared() < (q2 - q3).LengthSquared() ? -q3 : q3;
             Quaternion qD = (qC + q4).LengthSquared() < (qC - q4).LengthSquared() ? -q4 : q4;
 
-            Quaternion qABexp = Quaternion.Inverse(qB);
-            Quaternion qBCexp = Quaternion.Inverse(qC);
+            Quaternion qBInverse = Quaternion.Inverse(qB);
+            Quaternion qCInverse = Quaternion.Inverse(qC);
 
             Quaternion[] result = new Quaternion[3];
-            result[0] = qB * Exponential((Logarithm(qABexp * qC) + Logarithm(qABexp * qA)) * -.25f);
-            result[1] = qC * Exponential((Logarithm(qBCexp * qD) + Logarithm(qBCexp * qB)) * -.25f);
+            result[0] = qB * Exponential((Logarithm(qBInverse * qC) + Logarithm(qBInverse * qA)) * -.25f);
+            result[1] = qC * Exponential((Logarithm(qCInverse * qD) + Logarithm(qCInverse * qB)) * -.25f);
             result[2] = qC;
             
             return result;
