@@ -152,9 +152,7 @@ namespace XNA4ModelAnimation
         protected override void Update(GameTime gameTime)
         {
             // Allows the game to exit
-            GamePadState gamepadstate = GamePad.GetState(PlayerIndex.One);
-            GamePadButtons gamepadbuttons = gamepadstate.Buttons;
-            if (gamepadbuttons.Back == ButtonState.Pressed)
+            if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed)
                 this.Exit();
 
             // Reads the states the InputHandler polled during the previous frame, since that
