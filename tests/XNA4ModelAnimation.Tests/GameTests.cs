@@ -8,7 +8,7 @@ using Xunit;
 
 namespace XNA4ModelAnimation.Tests
 {
-    /// <summary>One test for each job of the game, run through Game1 as Program starts it.</summary>
+    /// <summary>One test for each thing the game does, run through Game1 as Program starts it.</summary>
     public class GameTests
     {
         internal static void AssertNear(Vector3 expected, Vector3 actual)

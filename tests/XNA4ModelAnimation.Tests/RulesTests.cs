@@ -8,7 +8,7 @@ using static XNA4ModelAnimation.Tests.GameTests;
 namespace XNA4ModelAnimation.Tests
 {
     /// <summary>
-    /// The rules that the jobs rest on: segment lookup and looping, fresh presses, the FPS interval;
+    /// The rules that the game rests on: segment lookup and looping, fresh presses, the FPS interval;
     /// and the public quaternion helpers.
     /// </summary>
     public class RulesTests
